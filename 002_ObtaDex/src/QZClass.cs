@@ -99,13 +99,16 @@ namespace ObtaDex
             }
             private static void QZMasterSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
             {
-                //SerialData
+                //SerialData, 事件與計時器不同時讀取
+                lock (QZMasterSerial)
+                {
                 int BusyLen = 0;
                 BusyLen=QZMasterSerial.BytesToRead;
                 byte[] ReadData = new byte[BusyLen];
                 string sReadData=string.Empty;
                 QZMasterSerial.Read(ReadData, 0, BusyLen);
                 for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZMasterSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
+                }
              }
             /// <summary>
             /// CTS旗標
@@ -287,6 +290,8 @@ namespace ObtaDex
             }
             static void QZMasterSerialDecoderData_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
             {
+                //Mono 不觸發 DataReceived, 由計時器收取
+                if (QZMasterSerial.IsOpen && QZMasterSerial.BytesToRead > 0) QZMasterSerial_DataReceived(null, null);
                 Regex regex = new Regex("(ccff)");
                 string[] myStrings = regex.Split(QZMasterSerialBuffer);
                 string SendCMD = string.Empty;
@@ -395,13 +400,16 @@ namespace ObtaDex
             }
             private static void QZSlaveSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
             {
-                //SerialData
+                //SerialData, 事件與計時器不同時讀取
+                lock (QZSlaveSerial)
+                {
                 int BusyLen = 0;
                 BusyLen = QZSlaveSerial.BytesToRead;
                 byte[] ReadData = new byte[BusyLen];
                 string sReadData = string.Empty;
                 QZSlaveSerial.Read(ReadData, 0, BusyLen);
                 for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZSlaveSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
+                }
             }
             /// <summary>
             /// 關閉次串列埠
@@ -461,6 +469,8 @@ namespace ObtaDex
             static void QZSlaveSerialDecoderData_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
             {
                 QZSlaveSerialDecoderData.Enabled = false;
+                //Mono 不觸發 DataReceived, 由計時器收取
+                if (QZSlaveSerial.IsOpen && QZSlaveSerial.BytesToRead > 0) QZSlaveSerial_DataReceived(null, null);
                 Regex regex = new Regex("(ccff)");
                 string[] myStrings = regex.Split(QZSlaveSerialBuffer);
                 for (int i = 0; i < myStrings.Length; i++)
