@@ -968,7 +968,7 @@ namespace QRSetuptools
         private void Step2Module2_Click(object sender, EventArgs e)
         {
             // Slot 2 holds the slave's values.
-            ShowDefalut(2, Properties.Resources.strM1Title);
+            ShowDefalut(2, Properties.Resources.strM2Title);
         }
 
         /// <summary>
