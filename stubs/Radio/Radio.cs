@@ -188,9 +188,16 @@ namespace RadioStub
 
         private void Reply(string data)
         {
-            string frame = "ccff" + (data.Length / 2).ToString("x2") + data + "ffcc";
-            byte[] bytes = new byte[frame.Length / 2];
-            for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)Hex(frame.Substring(i * 2, 2));
+            Send("ccff" + (data.Length / 2).ToString("x2") + data + "ffcc");
+        }
+
+        /// <summary>
+        /// Writes the bytes of a hex string to the port as they are.
+        /// </summary>
+        public void Send(string hex)
+        {
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)Hex(hex.Substring(i * 2, 2));
             write(gMaster, bytes, bytes.Length);
         }
 
