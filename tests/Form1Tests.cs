@@ -16,7 +16,6 @@ namespace Tests
 
         public void Dispose()
         {
-            Rig.Answer("none");
             File.Delete("cmd.ini");
             Rig.StopRadios();
         }

@@ -26,7 +26,7 @@ namespace Tests
 
         /// <summary>
         /// Master on /dev/ttyACM0 and slave on /dev/ttyACM1, with different PAN IDs and channels;
-        /// both ports closed and both receive queues empty.
+        /// both ports closed, both receive queues empty and no message box answered.
         /// </summary>
         public static void StartRadios()
         {
@@ -37,6 +37,7 @@ namespace Tests
 
         public static void StopRadios()
         {
+            if (gAnswer != null) gAnswer.Dispose();
             QZClass.MasterStream.close();
             QZClass.SlaveStream.close();
             if (Master != null) { Master.Stop(); Slave.Stop(); }

@@ -102,12 +102,12 @@ namespace ObtaDex
                 //SerialData, 事件與計時器不同時讀取
                 lock (QZMasterSerial)
                 {
-                int BusyLen = 0;
-                BusyLen=QZMasterSerial.BytesToRead;
-                byte[] ReadData = new byte[BusyLen];
-                string sReadData=string.Empty;
-                QZMasterSerial.Read(ReadData, 0, BusyLen);
-                for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZMasterSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
+                    int BusyLen = 0;
+                    BusyLen=QZMasterSerial.BytesToRead;
+                    byte[] ReadData = new byte[BusyLen];
+                    string sReadData=string.Empty;
+                    QZMasterSerial.Read(ReadData, 0, BusyLen);
+                    for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZMasterSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
                 }
              }
             /// <summary>
@@ -403,12 +403,12 @@ namespace ObtaDex
                 //SerialData, 事件與計時器不同時讀取
                 lock (QZSlaveSerial)
                 {
-                int BusyLen = 0;
-                BusyLen = QZSlaveSerial.BytesToRead;
-                byte[] ReadData = new byte[BusyLen];
-                string sReadData = string.Empty;
-                QZSlaveSerial.Read(ReadData, 0, BusyLen);
-                for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZSlaveSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
+                    int BusyLen = 0;
+                    BusyLen = QZSlaveSerial.BytesToRead;
+                    byte[] ReadData = new byte[BusyLen];
+                    string sReadData = string.Empty;
+                    QZSlaveSerial.Read(ReadData, 0, BusyLen);
+                    for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZSlaveSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
                 }
             }
             /// <summary>
