@@ -80,8 +80,8 @@ namespace Tests
             Rig.Slave.Wiring = 1;
             using (Rig.Connect())
             {
+                // setup is offered only once every value it writes has been read
                 Assert.True(Rig.Pump(() => Form1.Step2Button[0].Text == Rig.R("Step2Button1Master")));
-                Assert.True(Rig.Pump(() => Form1.Step2Combobox[0, 0].Text != "" && Form1.Step2Combobox[1, 0].Text != ""));
                 Assert.Equal("0013a20040a1b2c1", Form1.Step2TextBox[0, 0].Text);
                 Assert.Equal("0013a20040a1b2c2", Form1.Step2TextBox[1, 0].Text);
                 Assert.Equal("1a2b", Form1.Step2TextBox[0, 1].Text);

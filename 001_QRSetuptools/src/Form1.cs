@@ -5,8 +5,8 @@
  * starts SetupTimer2, which polls both receive queues and dispatches each reply by its command
  * code. Read replies fill the controls and chain the next query to the same radio, and
  * SendCommand_Tick turns the read button into the setup button once both radios have answered the
- * first query. Setup then runs four write steps in order, each started only when both radios have
- * acknowledged the previous one through ansflag.
+ * 0x14, DF and 04 queries. Setup then runs four write steps in order, each started only when both
+ * radios have acknowledged the previous one through ansflag.
  */
 using System;
 using System.Drawing;
@@ -383,8 +383,8 @@ namespace QRSetuptools
         *********************************************/
         public static Timer SetupTimer2 = new Timer();
         /// <summary>
-        /// Sends nothing itself. It polls every 50 ms until both radios have BIT0 set, then swaps
-        /// the read button over to setup.
+        /// Sends nothing itself. It polls every 50 ms until both radios have BIT0 to BIT2 set, then
+        /// swaps the read button over to setup.
         /// </summary>
         public static Timer SendCommand = new Timer();
         /// <summary>
@@ -413,7 +413,7 @@ namespace QRSetuptools
         public static int[] ansflag = new int[2];
         /// <summary>
         /// Bits for goodans: BIT0 marks a passed 0x14 reply, BIT1 a DF reply, BIT2 an 04 reply and
-        /// BIT3 a D1 reply with sub-code "01". Only BIT0 is tested, in SendCommand_Tick.
+        /// BIT3 a D1 reply with sub-code "01". SendCommand_Tick tests BIT0 to BIT2.
         /// </summary>
         public static int BIT0 = 0x01, BIT1 = 0x02, BIT2 = 0x04, BIT3 = 0x08, BIT4 = 0x10, BIT5 = 0x20, BIT6 = 0x40, BIT7 = 0x80;
         // version public
@@ -859,7 +859,7 @@ namespace QRSetuptools
                 Round = 0;
                 SendCommand.Interval = 50;
                 SendCommand.Tick += new System.EventHandler(this.SendCommand_Tick);
-                // From here on, SendCommand_Tick watches goodans for BIT0 from both radios.
+                // From here on, SendCommand_Tick watches goodans for BIT0 to BIT2 from both radios.
                 SendCommand.Enabled = true;
 
                 // Clears all progress bits so that only replies to the queries below can unlock
@@ -900,6 +900,9 @@ namespace QRSetuptools
             }
             else
             {
+                // Closes the port that did open, so it is not held until the next attempt.
+                QZClass.MasterStream.close();
+                QZClass.SlaveStream.close();
                 // A non-empty QZLastError takes precedence over the status codes, and only one
                 // message is shown then.
                 if (QZClass.QZLastError == string.Empty)
@@ -935,8 +938,8 @@ namespace QRSetuptools
         // MODE 2
         private void Setp2ButtonRead(object sender, EventArgs e)
         {
-            // Re-read. It clears the progress bits so SendCommand_Tick waits for fresh 0x14
-            // replies, then repeats the start-up query sequence: slave first, the same pause, then
+            // Re-read. It clears the progress bits so SendCommand_Tick waits for fresh replies,
+            // then repeats the start-up query sequence: slave first, the same pause, then
             // master.
             goodans[0] = 0; goodans[1] = 0;
             string writestr;
@@ -1152,13 +1155,15 @@ namespace QRSetuptools
         #endregion 
 
         /// <summary>
-        /// Once both radios have BIT0 set from a passed 0x14 reply, it relabels the first button as
+        /// Once both radios have BIT0 set from a passed 0x14 reply, and BIT1 and BIT2 from the DF and
+        /// 04 replies that fill the rest of the values setup writes, it relabels the first button as
         /// the setup button, moves its Click handler from reading to Step2Button1Setup, and stops
         /// itself so the swap happens once.
         /// </summary>
         private void SendCommand_Tick(object sender, EventArgs e)
         {
-            if ((goodans[0] & BIT0) == BIT0 && (goodans[1] & BIT0) == BIT0)
+            int nReady = BIT0 | BIT1 | BIT2;
+            if ((goodans[0] & nReady) == nReady && (goodans[1] & nReady) == nReady)
             {
                 Step2Button[0].Text = Properties.Resources.Step2Button1Master.ToString();
                 // Removing a newly built delegate still detaches the existing handler, because
