@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using ObtaDex;
 using RadioStub;
@@ -22,6 +25,24 @@ namespace Tests
             return "ccff" + (data.Length / 2).ToString("x2") + data + "ffcc";
         }
 
+        [DllImport("libc")] static extern int readlink(string path, byte[] buf, int size);
+
+        static string Link(string path)
+        {
+            byte[] b = new byte[256];
+            int n = readlink(path, b, b.Length);
+            return n > 0 ? Encoding.ASCII.GetString(b, 0, n) : "";
+        }
+
+        /// <summary>
+        /// Handles this process holds on the pty behind a device.
+        /// </summary>
+        static int Handles(string device)
+        {
+            string pts = Link(device);
+            return Directory.GetFiles("/proc/self/fd").Count(f => Link(f) == pts);
+        }
+
         [Fact]
         public void Open_ReturnsStatusCodes()
         {
@@ -38,6 +59,11 @@ namespace Tests
                 Assert.Equal(1000, QZClass.SlaveStream.Open("/dev/ttyACM9", 9600, 20));
             }
             finally { File.Delete("/dev/ttyACM9"); }
+            // opened again without close: the first port is closed, not left behind
+            int n = Handles("/dev/ttyACM0");
+            QZClass.MasterStream.Open("/dev/ttyACM0", 9600, 20);
+            QZClass.MasterStream.Open("/dev/ttyACM0", 9600, 20);
+            Assert.Equal(n + 1, Handles("/dev/ttyACM0"));
         }
 
         [Fact]

@@ -75,12 +75,13 @@ namespace ObtaDex
                 {
                     try
                     {
-                        QZMasterSerial = new SerialPort();
                         //判斷有使用嗎? 如果有則關閉手動
                         if (QZMasterSerial.IsOpen) { QZMasterSerial.Close(); }
+                        QZMasterSerial = new SerialPort();
                         //開啓下一個
                         QZMasterSerialDecoderData.Interval = UpdateRate;
                         QZMasterSerialDecoderData.Enabled = true;
+                        QZMasterSerialDecoderData.Elapsed -= new System.Timers.ElapsedEventHandler(QZMasterSerialDecoderData_Elapsed);
                         QZMasterSerialDecoderData.Elapsed += new System.Timers.ElapsedEventHandler(QZMasterSerialDecoderData_Elapsed);
                         QZMasterSerial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(QZMasterSerial_DataReceived);
                         QZMasterSerial.BaudRate = BuadRate;
@@ -100,7 +101,7 @@ namespace ObtaDex
             private static void QZMasterSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
             {
                 //SerialData, 事件與計時器不同時讀取
-                lock (QZMasterSerial)
+                lock (QZMasterSerialDecoderData)
                 {
                     int BusyLen = 0;
                     BusyLen=QZMasterSerial.BytesToRead;
@@ -290,44 +291,48 @@ namespace ObtaDex
             }
             static void QZMasterSerialDecoderData_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
             {
-                //Mono 不觸發 DataReceived, 由計時器收取
-                if (QZMasterSerial.IsOpen && QZMasterSerial.BytesToRead > 0) QZMasterSerial_DataReceived(null, null);
-                Regex regex = new Regex("(ccff)");
-                string[] myStrings = regex.Split(QZMasterSerialBuffer);
-                string SendCMD = string.Empty;
-                for (int i = 0; i < myStrings.Length; i++)
+                //與接收同鎖, 緩衝區不同時改寫
+                lock (QZMasterSerialDecoderData)
                 {
-                    if ((myStrings[i] != "ccff"))
-                    {//尋找命令標頭
-                        if (myStrings[i].Length - 4 > 0)
-                        {
-                            if ((myStrings[i].Substring(myStrings[i].Length - 4, 4) == "ffcc") || myStrings[i].Length > 10)
-                            {
-                                int Buffersize = 0;
-                                Buffersize = int.Parse(myStrings[i].Substring(4, 2), System.Globalization.NumberStyles.AllowHexSpecifier) * 2 + 10;
-                                SendCMD = myStrings[i];
-                                if (Buffersize > myStrings[i].Length)
-                                {
-                                    for (int j = 1; j < myStrings.Length - i; j++) { SendCMD = SendCMD + myStrings[i + j]; }
-                                }
-
-                                if (SendCMD.Length >= Buffersize)
-                                {
-                                    if (SendCMD.Substring(Buffersize - 4, 4) == "ffcc") { ZBQ.Enqueue(SendCMD.Substring(0, Buffersize)); }
-                                    Regex r = new Regex(SendCMD.Substring(0, Buffersize));
-                                    string[] r1 = r.Split(QZMasterSerialBuffer);
-                                    QZMasterSerialBuffer = r1[r1.Length - 1];
-
-                                }
-
-                            }
-                            else { if (i + 1 != myStrings.Length) { QZMasterSerialBuffer = QZMasterSerialBuffer.Substring(myStrings[i].Length, QZMasterSerialBuffer.Length - myStrings[i].Length); } }
-                        }
-                    }
-                    else
+                    //Mono 不觸發 DataReceived, 由計時器收取
+                    if (QZMasterSerial.IsOpen && QZMasterSerial.BytesToRead > 0) QZMasterSerial_DataReceived(null, null);
+                    Regex regex = new Regex("(ccff)");
+                    string[] myStrings = regex.Split(QZMasterSerialBuffer);
+                    string SendCMD = string.Empty;
+                    for (int i = 0; i < myStrings.Length; i++)
                     {
-                        if (myStrings.Length > i + 1) { myStrings[i + 1] = myStrings[i] + myStrings[i + 1]; }
+                        if ((myStrings[i] != "ccff"))
+                        {//尋找命令標頭
+                            if (myStrings[i].Length - 4 > 0)
+                            {
+                                if ((myStrings[i].Substring(myStrings[i].Length - 4, 4) == "ffcc") || myStrings[i].Length > 10)
+                                {
+                                    int Buffersize = 0;
+                                    Buffersize = int.Parse(myStrings[i].Substring(4, 2), System.Globalization.NumberStyles.AllowHexSpecifier) * 2 + 10;
+                                    SendCMD = myStrings[i];
+                                    if (Buffersize > myStrings[i].Length)
+                                    {
+                                        for (int j = 1; j < myStrings.Length - i; j++) { SendCMD = SendCMD + myStrings[i + j]; }
+                                    }
 
+                                    if (SendCMD.Length >= Buffersize)
+                                    {
+                                        if (SendCMD.Substring(Buffersize - 4, 4) == "ffcc") { ZBQ.Enqueue(SendCMD.Substring(0, Buffersize)); }
+                                        Regex r = new Regex(SendCMD.Substring(0, Buffersize));
+                                        string[] r1 = r.Split(QZMasterSerialBuffer);
+                                        QZMasterSerialBuffer = r1[r1.Length - 1];
+
+                                    }
+
+                                }
+                                else { if (i + 1 != myStrings.Length) { QZMasterSerialBuffer = QZMasterSerialBuffer.Substring(myStrings[i].Length, QZMasterSerialBuffer.Length - myStrings[i].Length); } }
+                            }
+                        }
+                        else
+                        {
+                            if (myStrings.Length > i + 1) { myStrings[i + 1] = myStrings[i] + myStrings[i + 1]; }
+
+                        }
                     }
                 }
             }
@@ -383,7 +388,9 @@ namespace ObtaDex
                         //開啓下一個
                         QZSlaveSerialDecoderData.Interval = UpdateRate;
                         QZSlaveSerialDecoderData.Enabled = true;
+                        QZSlaveSerialDecoderData.Elapsed -= new System.Timers.ElapsedEventHandler(QZSlaveSerialDecoderData_Elapsed);
                         QZSlaveSerialDecoderData.Elapsed += new System.Timers.ElapsedEventHandler(QZSlaveSerialDecoderData_Elapsed);
+                        QZSlaveSerial.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(QZSlaveSerial_DataReceived);
                         QZSlaveSerial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(QZSlaveSerial_DataReceived);
                         QZSlaveSerial.BaudRate = BuadRate;
                         QZSlaveSerial.PortName = ComNo.ToString();
@@ -401,7 +408,7 @@ namespace ObtaDex
             private static void QZSlaveSerial_DataReceived(object sender, SerialDataReceivedEventArgs e)
             {
                 //SerialData, 事件與計時器不同時讀取
-                lock (QZSlaveSerial)
+                lock (QZSlaveSerialDecoderData)
                 {
                     int BusyLen = 0;
                     BusyLen = QZSlaveSerial.BytesToRead;
@@ -469,27 +476,31 @@ namespace ObtaDex
             static void QZSlaveSerialDecoderData_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
             {
                 QZSlaveSerialDecoderData.Enabled = false;
-                //Mono 不觸發 DataReceived, 由計時器收取
-                if (QZSlaveSerial.IsOpen && QZSlaveSerial.BytesToRead > 0) QZSlaveSerial_DataReceived(null, null);
-                Regex regex = new Regex("(ccff)");
-                string[] myStrings = regex.Split(QZSlaveSerialBuffer);
-                for (int i = 0; i < myStrings.Length; i++)
+                //與接收同鎖, 緩衝區不同時改寫
+                lock (QZSlaveSerialDecoderData)
                 {
-                    if ((myStrings[i] != "ccff"))
-                    {//尋找命令標頭
-                        if (myStrings[i].Length - 4 > 0)
-                        {
-                            if ((myStrings[i].Substring(myStrings[i].Length - 4, 4) == "ffcc"))
-                            {
-                                QZSlaveSerialBuffer = QZSlaveSerialBuffer.Substring(myStrings[i].Length, QZSlaveSerialBuffer.Length - myStrings[i].Length);
-                                ZBQ2.Enqueue(myStrings[i]);
-                            }
-                            else { if (i + 1 != myStrings.Length) { QZSlaveSerialBuffer = QZSlaveSerialBuffer.Substring(myStrings[i].Length, QZSlaveSerialBuffer.Length - myStrings[i].Length); } }
-                        }
-                    }
-                    else
+                    //Mono 不觸發 DataReceived, 由計時器收取
+                    if (QZSlaveSerial.IsOpen && QZSlaveSerial.BytesToRead > 0) QZSlaveSerial_DataReceived(null, null);
+                    Regex regex = new Regex("(ccff)");
+                    string[] myStrings = regex.Split(QZSlaveSerialBuffer);
+                    for (int i = 0; i < myStrings.Length; i++)
                     {
-                        if (myStrings.Length > i + 1) { myStrings[i + 1] = myStrings[i] + myStrings[i + 1]; }
+                        if ((myStrings[i] != "ccff"))
+                        {//尋找命令標頭
+                            if (myStrings[i].Length - 4 > 0)
+                            {
+                                if ((myStrings[i].Substring(myStrings[i].Length - 4, 4) == "ffcc"))
+                                {
+                                    QZSlaveSerialBuffer = QZSlaveSerialBuffer.Substring(myStrings[i].Length, QZSlaveSerialBuffer.Length - myStrings[i].Length);
+                                    ZBQ2.Enqueue(myStrings[i]);
+                                }
+                                else { if (i + 1 != myStrings.Length) { QZSlaveSerialBuffer = QZSlaveSerialBuffer.Substring(myStrings[i].Length, QZSlaveSerialBuffer.Length - myStrings[i].Length); } }
+                            }
+                        }
+                        else
+                        {
+                            if (myStrings.Length > i + 1) { myStrings[i + 1] = myStrings[i] + myStrings[i + 1]; }
+                        }
                     }
                 }
                 QZSlaveSerialDecoderData.Enabled = true;
@@ -506,7 +517,7 @@ namespace ObtaDex
             /// <returns></returns>
             public static string Get()
             {
-                if (ZBQ.Count > 0) return ZBQ.Dequeue();else return "EndOfData";
+                lock (QZMasterSerialDecoderData) { if (ZBQ.Count > 0) return ZBQ.Dequeue();else return "EndOfData"; }
             }
             /// <summary>
             /// 資料數
@@ -525,13 +536,16 @@ namespace ObtaDex
             /// <returns></returns>
             public static string Get()
             {
-                if (ZBQ2.Count > 0)
+                lock (QZSlaveSerialDecoderData)
                 {
-                    return ZBQ2.Dequeue();
-                }
-                else
-                {
-                    return "EndOfData";
+                    if (ZBQ2.Count > 0)
+                    {
+                        return ZBQ2.Dequeue();
+                    }
+                    else
+                    {
+                        return "EndOfData";
+                    }
                 }
             }
             /// <summary>
