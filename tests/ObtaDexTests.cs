@@ -152,6 +152,11 @@ namespace Tests
             rows = QZClass.CMD.Get();
             Assert.Equal(3, rows.Length);
             Assert.Equal(new[] { "ACK", "03", "64 bits address不吻合" }, rows[2]);
+            Assert.Equal(0, QZClass.CMD.QZ0x0C(Frame("0c" + A + "03" + "0b00000000")));
+            Assert.Equal(new[] { new[] { "0C", "Get_Coor_ACK", "" }, new[] { "Coor_Add", A, "Coordinator address" }, new[] { "ACK", "03", "64 bits address not match" } }, QZClass.CMD.Get());
+            // a length placeholder: P2 takes the row before it (bytes) as the length
+            Assert.Equal(0, QZClass.CMD.QZ0x67(Frame("67" + A + A + "03" + "616263")));
+            Assert.Equal(new[] { "data", "616263", "資料" }, QZClass.CMD.Get()[4]);
             // errors: no ccff/ffcc, length not hex, length disagrees
             Assert.Equal(1, QZClass.CMD.QZ0x14("00ff0114ffcc"));
             Assert.Equal(10, QZClass.CMD.QZ0x14("ccffzz14ffcc"));
@@ -173,6 +178,9 @@ namespace Tests
             rows = QZClass.CMD.Get();
             Assert.Equal("Fix Parent", rows[3][2]);
             Assert.Equal(P, rows[8][1]);
+            Assert.Equal(0, QZClass.CMD.QZ0x1EV2(Frame("1e" + A + "00" + "00" + "05" + "14" + "0a" + string.Concat(Enumerable.Repeat(P, 10)))));
+            Assert.Equal(17, QZClass.CMD.Get().Length);
+            Assert.Equal(100, QZClass.CMD.QZ0x1EV2("ccff0a1e" + A + "ffcc"));
 
             Assert.Equal(0, QZClass.CMD.QZ0x23V2(Frame("23" + A + "00" + "03" + "02" + "05" + "04" + "000000" + "0a")));
             rows = QZClass.CMD.Get();
@@ -200,6 +208,8 @@ namespace Tests
             rows = QZClass.CMD.Get();
             Assert.Equal(3, rows.Length);
             Assert.Equal("Command aldready send out", rows[2][2]);
+            Assert.Equal(0, QZClass.CMD.QZ0x8BV2(Frame("8b" + "00" + "02")));
+            Assert.DoesNotContain(null, QZClass.CMD.Get());
         }
 
         [Fact]

@@ -566,7 +566,7 @@ namespace ObtaDex
             #region "For V2"
             public static int QZ0x02V2(string CMDString)
             {
-                QZClass.CMDDefine[0] = "2,Set_ZigBee_ACK,-1,18";
+                QZClass.CMDDefine[0] = "2,Set_ZigBee_ACK,-1,02";
                 QZClass.CMDDefine[1] = "Item_Add,0,16,Target 64Bits address";
                 QZClass.CMDDefine[2] = "ACK,16,2,Status!00@Success!01@Input Error!03@64 bits address not match!04@Catch already in use!05@64 bits address is not FixPar Data";
                 return DecodeCMD(CMDString);
@@ -640,7 +640,7 @@ namespace ObtaDex
             /// <returns></returns>
             public static int QZ0x0C(string CMDString)
             {
-                QZClass.CMDDefine[0] = "7,0C,7,Get_Coor_ACK";
+                QZClass.CMDDefine[0] = "7,Get_Coor_ACK,1,0C";
                 QZClass.CMDDefine[1] = "Coor_Add,0,16,Coordinator address";
                 QZClass.CMDDefine[2] = "ACK,16,2,Status!00@Success!01@Input Error!03@64 bits address not match!04@Catch already in use!05@64 bits address is not FixPar Data";
                 QZClass.CMDDefine[3] = "Channel,18,2,預設工作Channel";
@@ -676,7 +676,7 @@ namespace ObtaDex
             /// <returns></returns>
             public static int QZ0x0E(string CMDString)
             {
-                QZClass.CMDDefine[0] = "2,0E,2,Set_64_ACK";
+                QZClass.CMDDefine[0] = "2,Set_64_ACK,1,0E";
                 QZClass.CMDDefine[1] = "Coor_Add,0,16,Coordinator address";
                 QZClass.CMDDefine[2] = "ACK,16,2,狀態回覆!00@正常!01@格式錯誤!03@64 bits address不吻合";
                 return DecodeCMD(CMDString);
@@ -688,7 +688,7 @@ namespace ObtaDex
             /// <returns></returns>
             public static int QZ0x10(string CMDString)
             {
-                QZClass.CMDDefine[0] = "5,10,5,Get_64_ACK (0x10)";
+                QZClass.CMDDefine[0] = "5,Get_64_ACK (0x10),1,10";
                 QZClass.CMDDefine[1] = "Coor_Add,0,16,Coordinator address";
                 QZClass.CMDDefine[2] = "ACK,16,2,狀態回覆!00@正常!01@格式錯誤!03@64 bits address不吻合";
                 QZClass.CMDDefine[3] = "Count,18,2,數量";
@@ -753,7 +753,7 @@ namespace ObtaDex
             /// <returns></returns>
             public static int QZ0x1C(string CMDString)
             {
-                QZClass.CMDDefine[0] = "2,Set_Network_ACK,-1,1C)";
+                QZClass.CMDDefine[0] = "2,Set_Network_ACK,-1,1C";
                 QZClass.CMDDefine[1] = "Item_Add,0,16,模組64bits address";
                 QZClass.CMDDefine[2] = "ACK,16,2,狀態回覆!00@正常!01@格式錯誤!03@64 bits address不吻合";
                 return DecodeCMD(CMDString);
@@ -1122,8 +1122,7 @@ namespace ObtaDex
                 {
 
                     int CMDLen = 0;
-                    CMDLen = 7 + int.Parse(CMDString.Substring(32,2));
-                    string[][] CMDDef = new string[CMDLen][];
+                    string[][] CMDDef = null;
                     
                     int BufferLen = 0;
                     try
@@ -1137,6 +1136,9 @@ namespace ObtaDex
                         if ((BufferLen * 2) != (CMDString.Length - 10)) { Success += 100; }
                         else
                         {
+                            //長度確認後才讀 Parent_Count (hex)
+                            CMDLen = 7 + int.Parse(CMDString.Substring(32, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
+                            CMDDef = new string[CMDLen][];
                             CMDDef[0] = new string[3];
                             CMDDef[0][0] = "1E";
                             CMDDef[0][1] = "Get_Network_ACK";
@@ -1146,7 +1148,7 @@ namespace ObtaDex
                             CMDDef[1][1] = CMDString.Substring(8, 16);
                             CMDDef[1][2] = "Target Item Address";
 
-                            for (int i = 2; i < 7 + int.Parse(CMDString.Substring(32, 2)); i++)
+                            for (int i = 2; i < CMDLen; i++)
                             {
                                 CMDDef[i] = new string[3];
                                 for (int j = 0; j < 3; j++) CMDDef[i][j] = string.Empty;
@@ -1247,6 +1249,7 @@ namespace ObtaDex
                             switch (int.Parse(CMDString.Substring(30, 2), System.Globalization.NumberStyles.AllowHexSpecifier))
                             {
                                 case 0: CMDDef[5][1] = "Never sleep"; break;
+                                case 1: CMDDef[5][1] = "No auto wakeup"; break;
                                 case 2: CMDDef[5][1] = "5 Second"; break;
                                 case 3: CMDDef[5][1] = "10 Second"; break;
                                 case 4: CMDDef[5][1] = "30 Second"; break;
@@ -1413,7 +1416,7 @@ namespace ObtaDex
                 else
                 {
                     int CMDLen = 0;
-                    if ((CMDString.Substring(10, 2) == "00") || (CMDString.Substring(10, 2) == "03")) CMDLen = 3; else CMDLen = 4;
+                    if (CMDString.Substring(10, 2) == "01") CMDLen = 4; else CMDLen = 3;
                     string[][] CMDDef = new string[CMDLen][];
                     int BufferLen = 0;
                     try
@@ -1517,9 +1520,12 @@ namespace ObtaDex
                                         string[] RowDefinition = new string[3];
                                         RowDefinition[0] = CMDDefCol[0];
                                         int sidx = int.Parse(CMDDefCol[1]) + 8;
-                                        int leng = int.Parse(CMDDefCol[2]);
+                                        int leng = 0;
                                         try
                                         {
+                                            //長度Pn: 前一欄位的值(位元組數) x n 個字元
+                                            if (CMDDefCol[2].StartsWith("P")) leng = int.Parse(TempDef[CMDDefpos - 1, 1], System.Globalization.NumberStyles.AllowHexSpecifier) * int.Parse(CMDDefCol[2].Substring(1));
+                                            else leng = int.Parse(CMDDefCol[2]);
                                             RowDefinition[1] = CMDString.Substring(sidx, leng);
 
                                             string[] CValue = CMDDefCol[3].Split('!');
