@@ -41,14 +41,14 @@ namespace ObtaDex
             /// 開啓主串列埠
             /// </summary>
             /// <param name="ComNo">串列埠編號</param>
-            /// <param name="BuadRate">鮑率 9600</param>
+            /// <param name="BaudRate">鮑率 9600</param>
             /// <param name="UpdateRate">更新頻率 5000</param>
             /// <returns></returns>
-            public static int Open(string ComNo, int BuadRate, int UpdateRate)
+            public static int Open(string ComNo, int BaudRate, int UpdateRate)
             {
                 int r = 0;
-                bool SpecialNo = false;
-                switch (BuadRate)
+                bool PortListed = false;
+                switch (BaudRate)
                 {
                     case 1200:
                     case 2400:
@@ -68,9 +68,9 @@ namespace ObtaDex
                 Microsoft.VisualBasic.Devices.Computer c = new Microsoft.VisualBasic.Devices.Computer();
                 for (int i = 0; i < c.Ports.SerialPortNames.Count; i++) {
 
-                    if (ComNo.ToUpper() == c.Ports.SerialPortNames[i].ToUpper()) SpecialNo = true; 
+                    if (ComNo.ToUpper() == c.Ports.SerialPortNames[i].ToUpper()) PortListed = true; 
                 }
-                if (!SpecialNo) { r += 100; }
+                if (!PortListed) { r += 100; }
                 if (r == 0)
                 {
                     try
@@ -84,7 +84,7 @@ namespace ObtaDex
                         QZMasterSerialDecoderData.Elapsed -= new System.Timers.ElapsedEventHandler(QZMasterSerialDecoderData_Elapsed);
                         QZMasterSerialDecoderData.Elapsed += new System.Timers.ElapsedEventHandler(QZMasterSerialDecoderData_Elapsed);
                         QZMasterSerial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(QZMasterSerial_DataReceived);
-                        QZMasterSerial.BaudRate = BuadRate;
+                        QZMasterSerial.BaudRate = BaudRate;
                         QZMasterSerial.PortName = ComNo;
 
                         QZMasterSerial.Open();
@@ -92,7 +92,7 @@ namespace ObtaDex
                     catch (Exception ex)
                     {
                         r += 1000;
-                        QZLastError = ex.Message.ToString();
+                        QZLastError = ex.Message;
                     }
 
                 }
@@ -106,7 +106,6 @@ namespace ObtaDex
                     int BusyLen = 0;
                     BusyLen=QZMasterSerial.BytesToRead;
                     byte[] ReadData = new byte[BusyLen];
-                    string sReadData=string.Empty;
                     QZMasterSerial.Read(ReadData, 0, BusyLen);
                     for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZMasterSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
                 }
@@ -346,14 +345,14 @@ namespace ObtaDex
             /// 開啓次串列埠
             /// </summary>
             /// <param name="ComNo">串列埠編號</param>
-            /// <param name="BuadRate">鮑率 9600</param>
+            /// <param name="BaudRate">鮑率 9600</param>
             /// <param name="UpdateRate">更新頻率 5000</param>
             /// <returns></returns>
-            public static int Open(string ComNo, int BuadRate, int UpdateRate)
+            public static int Open(string ComNo, int BaudRate, int UpdateRate)
             {
                 int r = 0;
-                bool SpecialNo = false;
-                switch (BuadRate)
+                bool PortListed = false;
+                switch (BaudRate)
                 {
                     case 1200:
                     case 2400:
@@ -373,12 +372,12 @@ namespace ObtaDex
                 Microsoft.VisualBasic.Devices.Computer c = new Microsoft.VisualBasic.Devices.Computer();
                 for (int i = 0; i < c.Ports.SerialPortNames.Count; i++) {
 
-                    if (ComNo.ToUpper() == c.Ports.SerialPortNames[i].ToUpper()) SpecialNo = true; 
+                    if (ComNo.ToUpper() == c.Ports.SerialPortNames[i].ToUpper()) PortListed = true; 
                 }
                 
                 
                 
-                if (!SpecialNo) { r += 100; }
+                if (!PortListed) { r += 100; }
                 if (r == 0)
                 {
                     try
@@ -392,8 +391,8 @@ namespace ObtaDex
                         QZSlaveSerialDecoderData.Elapsed += new System.Timers.ElapsedEventHandler(QZSlaveSerialDecoderData_Elapsed);
                         QZSlaveSerial.DataReceived -= new System.IO.Ports.SerialDataReceivedEventHandler(QZSlaveSerial_DataReceived);
                         QZSlaveSerial.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(QZSlaveSerial_DataReceived);
-                        QZSlaveSerial.BaudRate = BuadRate;
-                        QZSlaveSerial.PortName = ComNo.ToString();
+                        QZSlaveSerial.BaudRate = BaudRate;
+                        QZSlaveSerial.PortName = ComNo;
 
                         QZSlaveSerial.Open();
                     }
@@ -413,7 +412,6 @@ namespace ObtaDex
                     int BusyLen = 0;
                     BusyLen = QZSlaveSerial.BytesToRead;
                     byte[] ReadData = new byte[BusyLen];
-                    string sReadData = string.Empty;
                     QZSlaveSerial.Read(ReadData, 0, BusyLen);
                     for (int DataPointer = 0; DataPointer < BusyLen; DataPointer++) QZSlaveSerialBuffer += string.Format("{0:x2}", ReadData[DataPointer]);
                 }
