@@ -496,8 +496,8 @@ namespace QRSetuptools
             {
                 // Both lists get the same ports. Sorting then puts them in string order, so
                 // "COM10" comes before "COM2".
-                Step1ComboBox1.Items.Add(getPort[n].ToString());
-                Step1ComboBox2.Items.Add(getPort[n].ToString());
+                Step1ComboBox1.Items.Add(getPort[n]);
+                Step1ComboBox2.Items.Add(getPort[n]);
             }
             /**********************************************************/
             // 依照目前已經寫入combobox內部的各個port值, 進行排序
@@ -1165,7 +1165,7 @@ namespace QRSetuptools
             int nReady = BIT0 | BIT1 | BIT2;
             if ((goodans[0] & nReady) == nReady && (goodans[1] & nReady) == nReady)
             {
-                Step2Button[0].Text = Properties.Resources.Step2Button1Master.ToString();
+                Step2Button[0].Text = Properties.Resources.Step2Button1Master;
                 // Removing a newly built delegate still detaches the existing handler, because
                 // delegates compare equal by method and target.
                 Step2Button[0].Click -= new System.EventHandler(Setp2ButtonRead);
@@ -1186,17 +1186,17 @@ namespace QRSetuptools
             string checkmsg = string.Empty;
             if (Step2TextBox[0, 1].Text.Length != 4 || Step2TextBox[1, 1].Text.Length != 4)
             {
-                checkmsg += Properties.Resources.Step2ErrorPanidLenth.ToString() + Environment.NewLine;
-                MessageBox.Show(Properties.Resources.Step2ErrorPanidLenth.ToString(), Properties.Resources.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Question);
+                checkmsg += Properties.Resources.Step2ErrorPanidLenth + Environment.NewLine;
+                MessageBox.Show(Properties.Resources.Step2ErrorPanidLenth, Properties.Resources.ErrorTitle, MessageBoxButtons.OK, MessageBoxIcon.Question);
                 return;
             }
             if (Step2TextBox[0, 1].Text.ToUpper() != Step2TextBox[1, 1].Text.ToUpper())
             {
-                checkmsg += Properties.Resources.Step2ErrorPanid.ToString() + Environment.NewLine;
+                checkmsg += Properties.Resources.Step2ErrorPanid + Environment.NewLine;
             }
             if (Step2Combobox[0, 0].Text.ToUpper() != Step2Combobox[1, 0].Text.ToUpper())
             {
-                checkmsg += Properties.Resources.Step2ErrorChannel.ToString();
+                checkmsg += Properties.Resources.Step2ErrorChannel;
             }
             if (checkmsg.Length > 0)
             {
