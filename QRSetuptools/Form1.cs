@@ -25,22 +25,22 @@ namespace QRSetuptools
 
         #region getset
         /// <summary>
-        /// Stores the link parameters from a D1 reply in slot nPos2: 1 for the master, 2 for the
+        /// Stores the link parameters from a D1 reply in slot nSlot: 1 for the master, 2 for the
         /// slave, while slot 0 holds the presets. Returns false and leaves every slot unchanged
         /// unless the two characters at offset 28 are "00". Otherwise it slices fixed offsets: two
         /// characters each for ACK, encryption and the two RSSI limits, and four each for the key
-        /// and the check time. ShowDefalut later prints these slots.
+        /// and the check time. ShowDefault later prints these slots.
         /// </summary>
-        private bool DecodeCMD0xD101(int nPos2, string CMDStr)
+        private bool DecodeCMD0xD101(int nSlot, string CMDStr)
         {
             if (CMDStr.Substring(28, 2) != "00") return false;
 
-            gStrACK[nPos2] = CMDStr.Substring(34, 2);
-            gStrEncry[nPos2] = CMDStr.Substring(36, 2);
-            gStrEncryKey[nPos2] = CMDStr.Substring(38, 4);
-            gStrCheckTime[nPos2] = CMDStr.Substring(42, 4);
-            gStrLowRSSI[nPos2] = CMDStr.Substring(46, 2);
-            gStrHighRSSI[nPos2] = CMDStr.Substring(48, 2);
+            gStrACK[nSlot] = CMDStr.Substring(34, 2);
+            gStrEncry[nSlot] = CMDStr.Substring(36, 2);
+            gStrEncryKey[nSlot] = CMDStr.Substring(38, 4);
+            gStrCheckTime[nSlot] = CMDStr.Substring(42, 4);
+            gStrLowRSSI[nSlot] = CMDStr.Substring(46, 2);
+            gStrHighRSSI[nSlot] = CMDStr.Substring(48, 2);
 
             return true;
         }
@@ -169,12 +169,12 @@ namespace QRSetuptools
 
         #region - DF Setting Data
         /// <summary>
-        /// Fills the baud, parity and wiring combo boxes of column nPos1 from a DF reply, and
+        /// Fills the baud, parity and wiring combo boxes of column nColumn from a DF reply, and
         /// leaves them unchanged when the status at offset 24 is not "00". Each field is two hex
         /// digits. A value outside its expected range selects item 0, "UnKnow", instead of throwing
         /// on a bad index.
         /// </summary>
-        private void DecodeCMD0xDF(int nPos1, string CMDStr)
+        private void DecodeCMD0xDF(int nColumn, string CMDStr)
         {
             // 失敗以前正確 …07
             if (CMDStr.Substring(24, 2) != "00")
@@ -186,44 +186,44 @@ namespace QRSetuptools
             // Example: code 03 selects "9600".
             if (temp < 1 || temp > 8)
             {
-                Step2Combobox[nPos1, 1].Text = Step2Combobox[nPos1, 1].Items[0].ToString();
+                Step2Combobox[nColumn, 1].Text = Step2Combobox[nColumn, 1].Items[0].ToString();
             }
             else
             {
-                Step2Combobox[nPos1, 1].Text = Step2Combobox[nPos1, 1].Items[temp].ToString();
+                Step2Combobox[nColumn, 1].Text = Step2Combobox[nColumn, 1].Items[temp].ToString();
             }
             temp = int.Parse(CMDStr.Substring(28, 2), NumberStyles.AllowHexSpecifier);
             // Parity codes start at 0, hence the +1: 0 selects None, 1 Even and 2 Odd.
             if (temp < 0 || temp > 2)
             {
-                Step2Combobox[nPos1, 2].Text = Step2Combobox[nPos1, 2].Items[0].ToString();
+                Step2Combobox[nColumn, 2].Text = Step2Combobox[nColumn, 2].Items[0].ToString();
             }
             else
             {
-                Step2Combobox[nPos1, 2].Text = Step2Combobox[nPos1, 2].Items[temp + 1].ToString();
+                Step2Combobox[nColumn, 2].Text = Step2Combobox[nColumn, 2].Items[temp + 1].ToString();
             }
             temp = int.Parse(CMDStr.Substring(30, 2), NumberStyles.AllowHexSpecifier);
             // Wiring code 0 selects "3Pin" and 1 selects "9Pin". CheckSettingZigbee subtracts the
             // same offset when it writes the value back.
             if (temp < 0 || temp > 1)
             {
-                Step2Combobox[nPos1, 3].Text = Step2Combobox[nPos1, 3].Items[0].ToString();
+                Step2Combobox[nColumn, 3].Text = Step2Combobox[nColumn, 3].Items[0].ToString();
             }
             else
             {
-                Step2Combobox[nPos1, 3].Text = Step2Combobox[nPos1, 3].Items[temp + 1].ToString();
+                Step2Combobox[nColumn, 3].Text = Step2Combobox[nColumn, 3].Items[temp + 1].ToString();
             }
         }
         #endregion
 
         #region - 04 Rec Module V
         /// <summary>
-        /// Reads the PAN ID and channel for column nPos1 from an 04 reply, only when the status at
-        /// offset 24 is "00". The four-character PAN ID goes into the editable text box as
+        /// Reads the PAN ID and channel for column nColumn from an 04 reply, only when the status
+        /// at offset 24 is "00". The four-character PAN ID goes into the editable text box as
         /// received. Channel code 0..15 selects Items[code+1]; for example 0x0B (11) selects item
         /// 12, "0B-2460MHz". Any other value selects "UnKnow".
         /// </summary>
-        private void DecodeCMD0x04(int nPos1, string CMDStr)
+        private void DecodeCMD0x04(int nColumn, string CMDStr)
         {
             // 失敗以前正確 …07
             if (CMDStr.Substring(24, 2) != "00")
@@ -231,16 +231,16 @@ namespace QRSetuptools
                 return;
             }
             // PANID
-            Step2TextBox[nPos1, 1].Text = CMDStr.Substring(28, 4);
+            Step2TextBox[nColumn, 1].Text = CMDStr.Substring(28, 4);
             // Channel
             int temp = int.Parse(CMDStr.Substring(32, 2), NumberStyles.AllowHexSpecifier);
             if (temp < 0 || temp > 15)
             {
-                Step2Combobox[nPos1, 0].Text = Step2Combobox[nPos1, 0].Items[0].ToString();
+                Step2Combobox[nColumn, 0].Text = Step2Combobox[nColumn, 0].Items[0].ToString();
             }
             else
             {
-                Step2Combobox[nPos1, 0].Text = Step2Combobox[nPos1, 0].Items[temp + 1].ToString();
+                Step2Combobox[nColumn, 0].Text = Step2Combobox[nColumn, 0].Items[temp + 1].ToString();
             }
         }
         #endregion
@@ -249,29 +249,29 @@ namespace QRSetuptools
         #region - 14 Read Zigbee MainData - DE Get Module Number
         /// <summary>
         /// Handles a 0x14 reply. It copies the 16-character address and the 4-character PAN ID into
-        /// column nPos1, and stores the firmware, release and build fields in slot nPos2. The
+        /// column nColumn, and stores the firmware, release and build fields in slot nSlot. The
         /// address is written before the check, so it shows even on failure. It returns false,
         /// after a message box that includes the slot number, when the first three characters of
         /// the release version differ from gWorkingVersion. The caller then sends no follow-up
         /// query and sets no BIT0, so SendCommand_Tick keeps the read button until a later read
         /// passes.
         /// </summary>
-        private bool DecodeCMD0x14(int nPos1, int nPos2, string CMDStr)
+        private bool DecodeCMD0x14(int nColumn, int nSlot, string CMDStr)
         {
             // Module INO
-            Step2TextBox[nPos1, 0].Text = CMDStr.Substring(8, 16);
+            Step2TextBox[nColumn, 0].Text = CMDStr.Substring(8, 16);
 
             // PanID
-            Step2TextBox[nPos1, 1].Text = CMDStr.Substring(24, 4);
+            Step2TextBox[nColumn, 1].Text = CMDStr.Substring(24, 4);
 
-            gStrFVersion[nPos2] = CMDStr.Substring(30, 2);
-            gStrRVersion[nPos2] = CMDStr.Substring(34, 4);
-            gStrBVersion[nPos2] = CMDStr.Substring(40, 2);
+            gStrFVersion[nSlot] = CMDStr.Substring(30, 2);
+            gStrRVersion[nSlot] = CMDStr.Substring(34, 4);
+            gStrBVersion[nSlot] = CMDStr.Substring(40, 2);
             // working version
-            if (gStrRVersion[nPos2].Substring(0, 3) != gWorkingVersion)
+            if (gStrRVersion[nSlot].Substring(0, 3) != gWorkingVersion)
             {
                 string strTemp = Properties.Resources.strVersionError1;
-                strTemp += nPos2;
+                strTemp += nSlot;
                 strTemp += Properties.Resources.strVersionError2;
                 MessageBox.Show(strTemp, Properties.Resources.strVersionErrorTitle);
                 return false;
@@ -541,65 +541,65 @@ namespace QRSetuptools
                 {
                     using (System.IO.StreamReader sr = new System.IO.StreamReader("cmd.ini"))
                     {
-                        string nUpPro;
-                        while ((nUpPro = sr.ReadLine()) != null)
+                        string strLine;
+                        while ((strLine = sr.ReadLine()) != null)
                         {
                             // Lines are upper-cased first, so keys and hex digits are
                             // case-insensitive. Lines shorter than 10 characters are skipped,
                             // which also keeps the Substring(0, 10) test below in range.
-                            nUpPro = nUpPro.ToUpper();
-                            if (nUpPro.Length < 10)
+                            strLine = strLine.ToUpper();
+                            if (strLine.Length < 10)
                                 continue;
                             // Def
-                            if (nUpPro.Substring(0, 8) == "SHOWDEF=" && nUpPro.Length == 8 + 4)
+                            if (strLine.Substring(0, 8) == "SHOWDEF=" && strLine.Length == 8 + 4)
                             {
-                                string s = nUpPro.Substring(8 + 2, 2);
+                                string s = strLine.Substring(8 + 2, 2);
                                 // Flag keys accept only "00" or "01"; any other value leaves the
                                 // preset unchanged.
                                 if (s == "01" || s == "00")
                                     gStrShowDef = s;
                             }
                             // ACK
-                            if (nUpPro.Substring(0, 8) == "DATAACK=" && nUpPro.Length == 8 + 4)
+                            if (strLine.Substring(0, 8) == "DATAACK=" && strLine.Length == 8 + 4)
                             {
-                                string s = nUpPro.Substring(8 + 2, 2);
+                                string s = strLine.Substring(8 + 2, 2);
                                 if (s == "01" || s == "00")
                                     gStrACK[0] = s;
                             }
                             // ENCRY
-                            if (nUpPro.Substring(0, 6) == "ENCRY=" && nUpPro.Length == 6 + 4)
+                            if (strLine.Substring(0, 6) == "ENCRY=" && strLine.Length == 6 + 4)
                             {
-                                string s = nUpPro.Substring(6 + 2, 2);
+                                string s = strLine.Substring(6 + 2, 2);
                                 if (s == "01" || s == "00")
                                     gStrEncry[0] = s;
                             }
                             // ENCRYKEY
-                            if (nUpPro.Substring(0, 9) == "ENCRYKEY=" && nUpPro.Length == 9 + 6)
+                            if (strLine.Substring(0, 9) == "ENCRYKEY=" && strLine.Length == 9 + 6)
                             {
-                                string s = nUpPro.Substring(9 + 2, 4);
+                                string s = strLine.Substring(9 + 2, 4);
                                 // Numeric values must pass CheckStringNumber; a rejected value
                                 // leaves the preset unchanged.
                                 if (CheckStringNumber(s))
                                     gStrEncryKey[0] = s;
                             }
                             // CHECKTIME
-                            if (nUpPro.Substring(0, 10) == "CHECKTIME=" && nUpPro.Length == 10 + 6)
+                            if (strLine.Substring(0, 10) == "CHECKTIME=" && strLine.Length == 10 + 6)
                             {
-                                string s = nUpPro.Substring(10 + 2, 4);
+                                string s = strLine.Substring(10 + 2, 4);
                                 if (CheckStringNumber(s))
                                     gStrCheckTime[0] = s;
                             }
                             // LOWRSSI
-                            if (nUpPro.Substring(0, 8) == "LOWRSSI=" && nUpPro.Length == 8 + 4)
+                            if (strLine.Substring(0, 8) == "LOWRSSI=" && strLine.Length == 8 + 4)
                             {
-                                string s = nUpPro.Substring(8 + 2, 2);
+                                string s = strLine.Substring(8 + 2, 2);
                                 if (CheckStringNumber(s))
                                     gStrLowRSSI[0] = s;
                             }
                             // HIGHRSSI
-                            if (nUpPro.Substring(0, 9) == "HIGHRSSI=" && nUpPro.Length == 9 + 4)
+                            if (strLine.Substring(0, 9) == "HIGHRSSI=" && strLine.Length == 9 + 4)
                             {
-                                string s = nUpPro.Substring(9 + 2, 2);
+                                string s = strLine.Substring(9 + 2, 2);
                                 if (CheckStringNumber(s))
                                     gStrHighRSSI[0] = s;
                             }
@@ -625,17 +625,17 @@ namespace QRSetuptools
             int i;
             for (i = 0; i < temp.Length; i++)
             {
-                int tt = (int)temp[i];
-                bool badmk = false;
-                if (tt >= '0' && tt <= '9')
+                char ch = temp[i];
+                bool ishex = false;
+                if (ch >= '0' && ch <= '9')
                 {
-                    badmk = true;
+                    ishex = true;
                 }
-                if (tt >= 'A' && tt <= 'F')
+                if (ch >= 'A' && ch <= 'F')
                 {
-                    badmk = true;
+                    ishex = true;
                 }
-                if (!badmk)
+                if (!ishex)
                 {
                     return false;
                 }
@@ -649,7 +649,7 @@ namespace QRSetuptools
         /// when they are exactly "01". Check time and RSSI values are prefixed with 0x because they
         /// are kept as raw hex text.
         /// </summary>
-        private void ShowDefalut(int pos, string showtitle)
+        private void ShowDefault(int pos, string showtitle)
         {
             string showstr = "";
 
@@ -724,7 +724,7 @@ namespace QRSetuptools
         private void Step1Button2_Click(object sender, EventArgs e)
         {
             // Slot 0 holds the presets, so this shows what the setup will write.
-            ShowDefalut(0, Properties.Resources.strDefTitle);
+            ShowDefault(0, Properties.Resources.strDefTitle);
         }
         
         /// <summary>
@@ -812,7 +812,7 @@ namespace QRSetuptools
                 // Item 0 of every list is the "UnKnow" placeholder, so device codes map to index
                 // code+1, or code for baud. The order must stay in step with DecodeCMD0xDF,
                 // DecodeCMD0x04 and CheckSettingZigbee.
-                string[] strNetworkName = new string[17] 
+                string[] strChannelValue = new string[17] 
                 {"UnKnow","00-2405MHz","01-2410MHz","02-2415MHz","03-2420MHz","04-2425MHz","05-2430MHz",
                 "06-2435MHz","07-2440MHz","08-2445MHz","09-2450MHz","0A-2455MHz","0B-2460MHz","0C-2465MHz","0D-2470MHz","0E-2475MHz","0F-2480MHz"};
 
@@ -827,10 +827,10 @@ namespace QRSetuptools
                 { "UnKnow", "3Pin", "9Pin" };
 
                 // Channel
-                for (i = 0; i < strNetworkName.Length; i++)
+                for (i = 0; i < strChannelValue.Length; i++)
                 {
-                    Step2Combobox[0, 0].Items.Add(strNetworkName[i]);
-                    Step2Combobox[1, 0].Items.Add(strNetworkName[i]);
+                    Step2Combobox[0, 0].Items.Add(strChannelValue[i]);
+                    Step2Combobox[1, 0].Items.Add(strChannelValue[i]);
                 }
                 // BaudRate
                 for (i = 0; i < strBaudRateValue.Length; i++)
@@ -896,7 +896,7 @@ namespace QRSetuptools
                 SetupTimer2.Enabled = true;
                 // Subscribed only here, so the read button does nothing until the first read is
                 // under way.
-                Step2Button[0].Click += new EventHandler(Setp2ButtonRead);
+                Step2Button[0].Click += new EventHandler(Step2ButtonRead);
             }
             else
             {
@@ -936,7 +936,7 @@ namespace QRSetuptools
         }
 
         // MODE 2
-        private void Setp2ButtonRead(object sender, EventArgs e)
+        private void Step2ButtonRead(object sender, EventArgs e)
         {
             // Re-read. It clears the progress bits so SendCommand_Tick waits for fresh replies,
             // then repeats the start-up query sequence: slave first, the same pause, then
@@ -965,13 +965,13 @@ namespace QRSetuptools
         private void Step2Module1_Click(object sender, EventArgs e)
         {
             // Slot 1 holds the master's values stored by DecodeCMD0xD101.
-            ShowDefalut(1, Properties.Resources.strM1Title);
+            ShowDefault(1, Properties.Resources.strM1Title);
         }
 
         private void Step2Module2_Click(object sender, EventArgs e)
         {
             // Slot 2 holds the slave's values.
-            ShowDefalut(2, Properties.Resources.strM2Title);
+            ShowDefault(2, Properties.Resources.strM2Title);
         }
 
         /// <summary>
@@ -1168,7 +1168,7 @@ namespace QRSetuptools
                 Step2Button[0].Text = Properties.Resources.Step2Button1Master;
                 // Removing a newly built delegate still detaches the existing handler, because
                 // delegates compare equal by method and target.
-                Step2Button[0].Click -= new System.EventHandler(Setp2ButtonRead);
+                Step2Button[0].Click -= new System.EventHandler(Step2ButtonRead);
                 Step2Button[0].Click += new EventHandler(Step2Button1Setup);
                 SendCommand.Enabled = false;
             }
